@@ -36,6 +36,7 @@ public class HSController : MonoBehaviour
     {
         mainController = GetComponent<MainController>();
         Values.PlayerID = PlayerPrefs.GetInt("PlayerID", Values.PlayerID);
+        StartCoroutine(GetScores(1));
     }
 
     public IEnumerator PostScores(string name, float time100, float time200, float time500, float maxSpeed, int won, int lost,int RaceCount)
