@@ -174,11 +174,6 @@ namespace UnityEngine
             return prefs.TryGetValue(key, out string value) ? float.Parse(value) : 0f;
         }
 
-        public static string GetString(string key)
-        {
-            return prefs.TryGetValue(key, out string value) ? value : string.Empty;
-        }
-
         public static void SetInt(string key, int value)
         {
             SetString(key, value.ToString());
