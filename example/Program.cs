@@ -1,4 +1,4 @@
-// The start: does the Unity engine's and the scene's part for HSController, then takes the player's actions from standard input:
+// The start: does the engine's and the scene's part for HSController, then takes the player's actions from standard input:
 // `type TEXT`, `slide N VALUE` or `METHOD ARG...` (a public method of HSController), a line each.
 using System;
 using System.Collections;
@@ -15,7 +15,7 @@ public static class Example
         return widget;
     }
 
-    // The menu's scene, with the server stand-in's paths under url; runs frames until its Start is done.
+    // The menu's scene with the server's paths under url, run until its Start is done.
     public static HSController Scene(string url)
     {
         GameObject menu = new GameObject();

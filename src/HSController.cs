@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Linq;
 
 public class HSController : MonoBehaviour
@@ -111,7 +112,7 @@ public class HSController : MonoBehaviour
         {
 
         }
-        else
+        else if (IsInvoking("NoService"))
         {
             CancelInvoke("NoService");
 
@@ -151,6 +152,11 @@ public class HSController : MonoBehaviour
             print("checking car " + CheckCarIdURL2);
             WWW hs_get = new WWW(CheckCarIdURL2);
             yield return hs_get;
+
+            if (!CarInput)
+            {
+                yield break;
+            }
 
             if (hs_get.error != null)
             {
@@ -437,7 +443,7 @@ public class HSController : MonoBehaviour
             }
             else
             {//time
-                strScore += float.Parse(bufStr2[i]).ToString("F") + "s" + slash;
+                strScore += float.Parse(bufStr2[i], CultureInfo.InvariantCulture).ToString("F") + "s" + slash;
 
             }
         }

@@ -70,7 +70,7 @@ namespace UnityEngine
             }
         }
 
-        // One frame of the host: Start of new behaviours, coroutines whose WWW is done, due Invokes. False once nothing is pending.
+        // One frame: new behaviours' Start, coroutines whose WWW is done, due Invokes; false once nothing is pending.
         public static bool Frame()
         {
             Thread.Sleep(10);
@@ -111,6 +111,11 @@ namespace UnityEngine
         public void CancelInvoke(string method)
         {
             invokes.RemoveAll(invoke => invoke.behaviour == this && invoke.method == method);
+        }
+
+        public bool IsInvoking(string method)
+        {
+            return invokes.Any(invoke => invoke.behaviour == this && invoke.method == method);
         }
 
         public static void print(object message)

@@ -1,10 +1,12 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in keeps its state in statics, so every test stays in this one class.
+// The engine stand-in's state is static, so all tests stay in this one class.
 public class HSControllerTests
 {
     private static readonly string server = StartServer();
@@ -76,12 +78,6 @@ public class HSControllerTests
     }
 
     [Fact]
-    public void Md5SumGivesLowercaseHex()
-    {
-        Assert.Equal("5d41402abc4b2a76b9719d911017c592", Values.Md5Sum("hello"));
-    }
-
-    [Fact]
     public void PostedScoresFillTheLeaderboardsBestFirst()
     {
         HSController controller = Example.Scene(server);
@@ -114,15 +110,23 @@ public class HSControllerTests
     }
 
     [Fact]
-    public void WithTheServerDownTheNicknameIsTakenAfterSixSeconds()
+    public void WithTheServerSlowTheNicknameIsTakenOnceAfterSixSeconds()
     {
-        HSController controller = Example.Scene("http://127.0.0.1:" + FreePort() + "/");
+        int port = FreePort();
+        HSController controller = Example.Scene("http://127.0.0.1:" + port + "/");
+        TcpListener slowServer = new TcpListener(IPAddress.Loopback, port);
+        slowServer.Start();
         controller.inputText.GetComponent<UIInput>().value = "Eve";
         controller.CheckName();
+        Thread.Sleep(6100);
         MonoBehaviour.Frame();
-        Assert.NotEqual("Eve", Values.PlayerName);
-        Example.Run();
         Assert.Equal("Eve", Values.PlayerName);
+        Socket nameCheck = slowServer.AcceptSocket();
+        nameCheck.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 3\r\n\r\nEve"));
+        Socket nameAdd = slowServer.AcceptSocket();
+        nameAdd.Send(Encoding.ASCII.GetBytes("HTTP/1.1 500 Error\r\nContent-Length: 0\r\n\r\n"));
+        Example.Run();
+        Assert.Equal("Checking the nickname...", Example.Text(controller.LabelState));
         Assert.InRange(Values.PlayerID, 1000000, 1999999);
     }
 

@@ -70,9 +70,6 @@ public static class ScoreServer
             case "/checkcar":
                 answer = interiors.GetValueOrDefault(query["isInterierReady"], string.Empty);
                 break;
-            default:
-                context.Response.StatusCode = 404;
-                break;
         }
         context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer));
         context.Response.Close();
