@@ -15,7 +15,6 @@ public static class Example
         return widget;
     }
 
-    // The menu's scene with the server's paths under url, run until its Start is done.
     public static HSController Scene(string url)
     {
         GameObject menu = new GameObject();

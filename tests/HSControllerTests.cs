@@ -118,6 +118,8 @@ public class HSControllerTests
         slowServer.Start();
         controller.inputText.GetComponent<UIInput>().value = "Eve";
         controller.CheckName();
+        MonoBehaviour.Frame();
+        Assert.NotEqual("Eve", Values.PlayerName);
         Thread.Sleep(6100);
         MonoBehaviour.Frame();
         Assert.Equal("Eve", Values.PlayerName);
