@@ -74,13 +74,13 @@ public class HSController : MonoBehaviour
             if (i == 0)
             {
                 str_0_100 = hs_get.text;
-                sepertaeResult(str_0_100);
+                separateResult(str_0_100);
                 ShowTop0_100();
             }
             else if (i == 1)
             {
                 str_0_200 = hs_get.text;
-                sepertaeResult(str_0_200);
+                separateResult(str_0_200);
                 ShowTop0_200();
 
                 StartCoroutine(GetScores(0));
@@ -172,7 +172,7 @@ public class HSController : MonoBehaviour
                 {
                     if (CarInput)
                     {
-                        DecodInteriorData(hs_get.text, CarIndex);
+                        DecodeInteriorData(hs_get.text, CarIndex);
                         CarInput.GetComponent<MultiPlayerPosControl>().isReadyInterior = true;
                     }
 
@@ -190,7 +190,7 @@ public class HSController : MonoBehaviour
             {
                 defaultStr = "-1/195/1/115/3";
             }
-            DecodInteriorData(defaultStr, CarIndex);
+            DecodeInteriorData(defaultStr, CarIndex);
             CarInput.GetComponent<MultiPlayerPosControl>().isReadyInterior = true;
         }
 
@@ -198,36 +198,36 @@ public class HSController : MonoBehaviour
     }
 
 
-    private void DecodInteriorData(string ToSeperate, int idCar)
+    private void DecodeInteriorData(string ToSeparate, int idCar)
     {
-        string[] bufStr2 = ToSeperate.Split("/"[0]);
+        string[] parts = ToSeparate.Split('/');
 
-        for (int i = 0; i < bufStr2.Length; i++)
+        for (int i = 0; i < parts.Length; i++)
         {
-            print(bufStr2[i]);
+            print(parts[i]);
             if (i == 0)
             {
-                float floatTachoKoff = float.Parse(bufStr2[i]);
+                float floatTachoKoff = float.Parse(parts[i]);
                 PlayerPrefs.SetFloat("TachoKoff" + idCar, floatTachoKoff);
             }
             else if (i == 1)
             {
-                float floatTachoOffset = float.Parse(bufStr2[i]);
+                float floatTachoOffset = float.Parse(parts[i]);
                 PlayerPrefs.SetFloat("TachoOffset" + idCar, floatTachoOffset);
             }
             else if (i == 2)
             {
-                float floatSpeedoKoff = float.Parse(bufStr2[i]);
+                float floatSpeedoKoff = float.Parse(parts[i]);
                 PlayerPrefs.SetFloat("SpeedoKoff" + idCar, floatSpeedoKoff);
             }
             else if (i == 3)
             {
-                float floatSpeedoOffset = float.Parse(bufStr2[i]);
+                float floatSpeedoOffset = float.Parse(parts[i]);
                 PlayerPrefs.SetFloat("SpeedoOffset" + idCar, floatSpeedoOffset);
             }
             else if (i == 4)
             {
-                float floatWheel = float.Parse(bufStr2[i]);
+                float floatWheel = float.Parse(parts[i]);
                 PlayerPrefs.SetFloat("wheelData" + idCar, floatWheel);
             }
 
@@ -425,25 +425,25 @@ public class HSController : MonoBehaviour
 
 
 
-    private void sepertaeResult(string ToSeperate)
+    private void separateResult(string ToSeparate)
     {
         strName = string.Empty;
         strScore = string.Empty;
-        string[] bufStr2 = ToSeperate.Split("?"[0]);
-        string slash = "\n";
-        for (int i = 0; i < bufStr2.Length; i++)
+        string[] parts = ToSeparate.Split('?');
+        string newLine = "\n";
+        for (int i = 0; i < parts.Length; i++)
         {
-            if (i == bufStr2.Length - 1)
+            if (i == parts.Length - 1)
             {
-                slash = string.Empty;
+                newLine = string.Empty;
             }
             if (i % 2 == 0)
             { // name
-                strName += bufStr2[i] + slash;
+                strName += parts[i] + newLine;
             }
             else
             {//time
-                strScore += float.Parse(bufStr2[i], CultureInfo.InvariantCulture).ToString("F") + "s" + slash;
+                strScore += float.Parse(parts[i], CultureInfo.InvariantCulture).ToString("F") + "s" + newLine;
 
             }
         }
