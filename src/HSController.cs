@@ -100,8 +100,7 @@ public class HSController : MonoBehaviour
     private IEnumerator Check(string NameToCheck)
     {
         NameToCheck = NameToCheck.ToLower();
-        string getNameURL2 = getNameURL;
-        getNameURL2 = getNameURL2 + "?name=" + WWW.EscapeURL(NameToCheck);
+        string getNameURL2 = getNameURL + "?name=" + WWW.EscapeURL(NameToCheck);
         WWW hs_get = new WWW(getNameURL2);
 
         Invoke("NoService", 6);
@@ -146,9 +145,7 @@ public class HSController : MonoBehaviour
     {
         if (CarIndex > 40)
         {
-            string CheckCarIdURL2 = CheckCarIdURL;
-            string ind = CarIndex.ToString();
-            CheckCarIdURL2 = CheckCarIdURL2 + "?isInterierReady=" + WWW.EscapeURL(ind);
+            string CheckCarIdURL2 = CheckCarIdURL + "?isInterierReady=" + WWW.EscapeURL(CarIndex.ToString());
             print("checking car " + CheckCarIdURL2);
             WWW hs_get = new WWW(CheckCarIdURL2);
             yield return hs_get;
@@ -240,16 +237,15 @@ public class HSController : MonoBehaviour
 
     private IEnumerator AddName(string NameToAdd)
     {
-        string getNameURL2 = setNameURL;
         //Username, and key is concatinated  		
 
         string hash = Values.Md5Sum(NameToAdd + secretKey);
 
-        getNameURL2 = setNameURL + "?name=" + WWW.EscapeURL(NameToAdd) + "&hash=" + hash;
+        string setNameURL2 = setNameURL + "?name=" + WWW.EscapeURL(NameToAdd) + "&hash=" + hash;
 
         //Post the URL to the site and create a download object to get the result.
 
-        WWW hs_get = new WWW(getNameURL2);
+        WWW hs_get = new WWW(setNameURL2);
 
         yield return hs_get;
 
@@ -283,10 +279,9 @@ public class HSController : MonoBehaviour
     }
     private IEnumerator SetPlayerCurrentRoom2(string roomName)
     {
-        string getNameURL2 = string.Empty;
-        getNameURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(Values.PlayerID.ToString()) + "&PlayerCurrentRoom=" + WWW.EscapeURL(roomName) + "&Index=2";
-        WWW hs_get = new WWW(getNameURL2);
-        print(getNameURL2);
+        string PlayerDataControlURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(Values.PlayerID.ToString()) + "&PlayerCurrentRoom=" + WWW.EscapeURL(roomName) + "&Index=2";
+        WWW hs_get = new WWW(PlayerDataControlURL2);
+        print(PlayerDataControlURL2);
         yield return hs_get;
 
         if (hs_get.error != null)
@@ -307,11 +302,10 @@ public class HSController : MonoBehaviour
     }
     private IEnumerator SendMoneyToFriend2(int idToSend, int MoneyToSend)
     {
-        string getNameURL2 = string.Empty;
         string hash = Values.Md5Sum(idToSend + secretKey);
-        getNameURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(idToSend.ToString()) + "&money=" + WWW.EscapeURL(MoneyToSend.ToString()) + "&Index=3&hash=" + hash;
-        WWW hs_get = new WWW(getNameURL2);
-        print(getNameURL2);
+        string PlayerDataControlURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(idToSend.ToString()) + "&money=" + WWW.EscapeURL(MoneyToSend.ToString()) + "&Index=3&hash=" + hash;
+        WWW hs_get = new WWW(PlayerDataControlURL2);
+        print(PlayerDataControlURL2);
         yield return hs_get;
 
         if (hs_get.error != null)
@@ -333,12 +327,11 @@ public class HSController : MonoBehaviour
     }
     private IEnumerator CheckMoneyToRecieve2()
     {
-        string getNameURL2 = string.Empty;
         string hash = Values.Md5Sum(Values.PlayerID + secretKey);
 
-        getNameURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(Values.PlayerID.ToString()) + "&Index=4&hash=" + hash;
-        WWW hs_get = new WWW(getNameURL2);
-        print(getNameURL2);
+        string PlayerDataControlURL2 = PlayerDataControlURL + "?id=" + WWW.EscapeURL(Values.PlayerID.ToString()) + "&Index=4&hash=" + hash;
+        WWW hs_get = new WWW(PlayerDataControlURL2);
+        print(PlayerDataControlURL2);
 
         yield return hs_get;
 
