@@ -10,9 +10,9 @@ public static class Values
     public static int Money = PlayerPrefs.GetInt("Money", 0);
     public static GameObject car2;
 
-    public static string Md5Sum(string strToEncrypt)
+    public static string Md5Sum(string text)
     {
-        return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(strToEncrypt)));
+        return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
     }
 
     public static void UpdateMoney(int amount)
