@@ -167,12 +167,8 @@ public class HSController : MonoBehaviour
                 }
                 else
                 {
-                    if (CarInput)
-                    {
-                        DecodeInteriorData(hs_get.text, CarIndex);
-                        CarInput.GetComponent<MultiPlayerPosControl>().isReadyInterior = true;
-                    }
-
+                    DecodeInteriorData(hs_get.text, CarIndex);
+                    CarInput.GetComponent<MultiPlayerPosControl>().isReadyInterior = true;
                 }
             }
         }
